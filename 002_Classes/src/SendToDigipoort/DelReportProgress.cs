@@ -1,0 +1,4 @@
+namespace SendToDigipoort
+{
+    public delegate void DelReportProgress();
+}

@@ -1,0 +1,45 @@
+using System.Configuration;
+
+namespace VATReportingFiler
+{
+    public class RealTimeESServiceAddress
+    {
+        public static string Get(string xml, bool useProductionEnv)
+        {
+            var url = useProductionEnv ?
+                ConfigurationManager.AppSettings["SiiRootUriProduction"] : ConfigurationManager.AppSettings["SiiRootUriTest"];
+
+            if (string.IsNullOrWhiteSpace(url))
+            {
+                throw new System.Exception("Unable to determine root service URI");
+            }
+
+            if (xml.Contains("<SuministroLRFacturasEmitidas") || xml.Contains("BajaLRFacturasEmitidas") || xml.Contains("ConsultaLRFacturasEmitidas"))
+            {
+                return url + "/wlpl/SSII-FACT/ws/fe/SiiFactFEV1SOAP";
+            }
+
+            if (xml.Contains("<SuministroLRFacturasRecibidas") || xml.Contains("BajaLRFacturasRecibidas") || xml.Contains("ConsultaLRFacturasRecibidas"))
+            {
+                return url + "/wlpl/SSII-FACT/ws/fr/SiiFactFRV1SOAP";
+            }
+
+            if (xml.Contains("SuministroLRDetOperacionIntracomunitaria") || xml.Contains("<BajaLRDetOperacionIntracomunitaria"))
+            {
+                return url + "/wlpl/SSII-FACT/ws/oi/SiiFactOIV1SOAP";
+            }
+
+            if (xml.Contains("<SuministroLRCobrosEmitidas"))
+            {
+                return url + "/wlpl/SSII-FACT/ws/fe/SiiFactCOBV1SOAP";
+            }
+
+            if (xml.Contains("<SuministroLRPagosRecibidas"))
+            {
+                return url + "/wlpl/SSII-FACT/ws/fr/SiiFactPAGV1SOAP";
+            }
+
+            throw new System.Exception("Unable to determine service address");
+        }
+    }
+}
