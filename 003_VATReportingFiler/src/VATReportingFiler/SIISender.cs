@@ -49,7 +49,7 @@ namespace VATReportingFiler
                 var certificateThumbprint = reporterVATNumber.ESSIICertificate;
                 var storeCertificatesInDatabase = _dbContext.ReportingSettings.FirstOrDefault(rs => rs.ReportingSettingsName.Equals("EsSIIStoreCertificatesInDb")) != null;
 
-                var certificate = storeCertificatesInDatabase ? await _certificateRepository.GetFromAWSecretsStore(reporterVATNumber.SiiCertificate) : _certificateRepository.GetFromCertificateStore(reporterVATNumber.ESSIICertificate);
+                var certificate = storeCertificatesInDatabase ? await _certificateRepository.GetFromAwsSecretsStore(reporterVATNumber.SiiCertificate) : _certificateRepository.GetFromCertificateStore(reporterVATNumber.ESSIICertificate);
 
                 if (certificate == null)
                 {
@@ -181,13 +181,13 @@ namespace VATReportingFiler
             if (proxySettings.HasProxy())
             {
                 _logger.Log("WebRequest - ProxySettings in Db");
-                _logger.Log("WebRequest - ProxySettings in Db - Uri: " + proxySettings.GetproxyServer());
+                _logger.Log("WebRequest - ProxySettings in Db - Uri: " + proxySettings.GetProxyServer());
                 _logger.Log("WebRequest - ProxySettings in Db - Username: " + proxySettings.ProxyUser);
                 _logger.Log("WebRequest - ProxySettings in Db - Pw: " + proxySettings.GetProxyPassForLog());
                 _logger.Log("WebRequest - ProxySettings in Db - Domain: " + proxySettings.ProxyDomain);
 
                 WebProxy proxyObject = new WebProxy();
-                proxyObject.Address = new System.Uri(proxySettings.GetproxyServer());
+                proxyObject.Address = new System.Uri(proxySettings.GetProxyServer());
 
                 if (string.IsNullOrWhiteSpace(proxySettings.ProxyUser))
                 {
@@ -201,12 +201,12 @@ namespace VATReportingFiler
                     if (string.IsNullOrWhiteSpace(proxySettings.ProxyDomain))
                     {
                         _logger.Log("WebRequest - Credentials - U-P");
-                        proxyObject.Credentials = new NetworkCredential(proxySettings.ProxyUser, proxySettings.GetproxyPass());
+                        proxyObject.Credentials = new NetworkCredential(proxySettings.ProxyUser, proxySettings.GetProxyPass());
                     }
                     else
                     {
                         _logger.Log("WebRequest - Credentials - U-P-D");
-                        proxyObject.Credentials = new NetworkCredential(proxySettings.ProxyUser, proxySettings.GetproxyPass(), proxySettings.ProxyDomain);
+                        proxyObject.Credentials = new NetworkCredential(proxySettings.ProxyUser, proxySettings.GetProxyPass(), proxySettings.ProxyDomain);
                     }
                 }
                 
