@@ -10,6 +10,8 @@ namespace SendToDigipoort
     /// </summary>
     public partial class AuditReportResultViewer : System.Windows.Window
     {
+        public string XbrlDocument { get; set; }
+
         public AuditReportResultViewer(string strInput, bool bDisableSendOnViewer)
         {
             InitializeComponent();
@@ -20,10 +22,19 @@ namespace SendToDigipoort
 
         private void btnAccept_Click(object sender, System.EventArgs e)
         {
+            DialogResult = true;
+        }
+
+        private void btnSaveXbrl_Click(object sender, System.EventArgs e)
+        {
+            Microsoft.Win32.SaveFileDialog dlgSave = new Microsoft.Win32.SaveFileDialog { Filter = "XBRL (*.xbrl)|*.xbrl", FileName = "document.xbrl" };
+            if (dlgSave.ShowDialog(this) == true)
+                System.IO.File.WriteAllText(dlgSave.FileName, XbrlDocument);
         }
 
         private void btnDelete_Click(object sender, System.EventArgs e)
         {
+            DialogResult = false;
         }
     }
 }

@@ -11,12 +11,12 @@ namespace SendToDigipoort.Classes
 {
     public class Authentication
     {
-        public static readonly int KeyBitSize = 256;
+        public static readonly int KeyBitSize = 64;
 
         public string _strKey { get; set; }
         public Authentication(string strKey)
         {
-            _strKey = padToSize(strKey, KeyBitSize);
+            _strKey = padToSize(strKey, KeyBitSize / 8);
         }
         public string encrypt(string strTextToEncrypt)
         {

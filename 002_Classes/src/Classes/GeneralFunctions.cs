@@ -7,6 +7,10 @@ namespace SendToDigipoort.Classes
 {
     internal static class GeneralFunctions
     {
+        public enum bpiTreeViewCreator
+        {
+            bpiDigipoort = 3
+        }
         public static string[] getLogEntryType
         {
             get { return new string[] { "Authentication  ", "GenerateDocument", "SendToDigipoort ", "DataMigrationToNewSchema" }; }
@@ -24,7 +28,7 @@ namespace SendToDigipoort.Classes
         {
             MessageBox.Show(strMessage.PadRight(50), strTitle + "  [" + Assembly.GetExecutingAssembly().GetName().Version.ToString() + "]", msbB, msbI);
         }
-        public static void writeToLog(string strLogPath, int intLogEntryType, string strLogEntry, bool bStartUp)
+        public static void writeToLog(string strLogPath, int intLogEntryType, string strLogEntry, bool bStartUp = false)
         {
             try
             {

@@ -60,6 +60,50 @@ namespace SendToDigipoort.Classes
             companyKey = string.Empty;
         }
     }
+    public class CompanyInfo
+    {
+        public string name { get; set; }
+        public string companyKey { get; set; }
+        public string businessNumber { get; set; }
+        public string industry { get; set; }
+        public string country { get; set; }
+        public string city { get; set; }
+        public string province { get; set; }
+        public string addressStreet { get; set; }
+        public string postCode { get; set; }
+        public string phoneNumber { get; set; }
+
+        public CompanyInfo()
+        {
+            name = string.Empty;
+            companyKey = string.Empty;
+            businessNumber = string.Empty;
+            industry = string.Empty;
+            country = string.Empty;
+            city = string.Empty;
+            province = string.Empty;
+            addressStreet = string.Empty;
+            postCode = string.Empty;
+            phoneNumber = string.Empty;
+        }
+    }
+    public class CommunityInfo
+    {
+        public string name { get; set; }
+        public string communityKey { get; set; }
+        public string createdDate { get; set; }
+        public string createdBy { get; set; }
+        public string expireDate { get; set; }
+
+        public CommunityInfo()
+        {
+            name = string.Empty;
+            communityKey = string.Empty;
+            createdDate = string.Empty;
+            createdBy = string.Empty;
+            expireDate = string.Empty;
+        }
+    }
     public class UserSettings
     {
         public string userSettingsChoice { get; set; }
