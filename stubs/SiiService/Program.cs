@@ -21,13 +21,13 @@ namespace SiiService
             "https://www2.agenciatributaria.gob.es/static_files/common/internet/dep/aplicaciones/es/aeat/ssii/fact/ws/RespuestaSuministro.xsd";
 
         // service path -> the kind of request (the root element's name, less its operation) it takes
-        private static readonly (string Path, string[] Requests)[] Services =
+        private static readonly (string Path, string Request)[] Services =
         {
-            ("/wlpl/SSII-FACT/ws/fe/SiiFactFEV1SOAP", new[] { "LRFacturasEmitidas" }),
-            ("/wlpl/SSII-FACT/ws/fr/SiiFactFRV1SOAP", new[] { "LRFacturasRecibidas" }),
-            ("/wlpl/SSII-FACT/ws/oi/SiiFactOIV1SOAP", new[] { "LRDetOperacionIntracomunitaria" }),
-            ("/wlpl/SSII-FACT/ws/fe/SiiFactCOBV1SOAP", new[] { "LRCobrosEmitidas" }),
-            ("/wlpl/SSII-FACT/ws/fr/SiiFactPAGV1SOAP", new[] { "LRPagosRecibidas" })
+            ("/wlpl/SSII-FACT/ws/fe/SiiFactFEV1SOAP", "LRFacturasEmitidas"),
+            ("/wlpl/SSII-FACT/ws/fr/SiiFactFRV1SOAP", "LRFacturasRecibidas"),
+            ("/wlpl/SSII-FACT/ws/oi/SiiFactOIV1SOAP", "LRDetOperacionIntracomunitaria"),
+            ("/wlpl/SSII-FACT/ws/fe/SiiFactCOBV1SOAP", "LRCobrosEmitidas"),
+            ("/wlpl/SSII-FACT/ws/fr/SiiFactPAGV1SOAP", "LRPagosRecibidas")
         };
 
         // usage: SiiService [PORT]; port 0 takes a free one, printed on start
@@ -79,7 +79,7 @@ namespace SiiService
             }
             else
             {
-                (status, answer) = Answer(XDocument.Load(new MemoryStream(body)), service.Requests);
+                (status, answer) = Answer(XDocument.Load(new MemoryStream(body)), service.Request);
             }
             Console.WriteLine($"{requestLine} -> {status}");
             var answerBytes = Encoding.UTF8.GetBytes(answer);
@@ -87,11 +87,10 @@ namespace SiiService
             stream.Write(answerBytes, 0, answerBytes.Length);
         }
 
-        private static (string, string) Answer(XDocument request, string[] requests)
+        private static (string, string) Answer(XDocument request, string kind)
         {
             var operation = request.Root?.Element(Soap + "Body")?.Elements().FirstOrDefault();
-            var kind = requests.FirstOrDefault(r => operation != null && operation.Name.LocalName.EndsWith(r));
-            if (kind == null)
+            if (operation == null || !operation.Name.LocalName.EndsWith(kind))
             {
                 return ("500 Internal Server Error", Envelope(new XElement(Soap + "Fault",
                     new XElement("faultcode", "env:Client"),
