@@ -53,9 +53,9 @@ namespace UniqueEmailService
         {
             var uri = target.StartsWith("/") ? new Uri("http://localhost" + target) : new Uri(target);
             if (uri.AbsolutePath != "/modelo/webserver.php") return "004";
-            // the raw query, as the program writes it: no '+' to space decoding
+            // the query decoded as a web server does: '+' is a space, %XX a byte
             var query = uri.Query.TrimStart('?').Split('&').Select(p => p.Split(new[] { '=' }, 2))
-                .ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+                .ToDictionary(p => p[0], p => p.Length > 1 ? Uri.UnescapeDataString(p[1].Replace('+', ' ')) : "");
             if (!query.TryGetValue("user", out var user) || !query.TryGetValue("pass", out var pass)) return "004";
             foreach (var line in File.ReadAllLines(usersFile).Where(l => l.Length > 0 && !l.StartsWith("#")))
             {

@@ -67,6 +67,14 @@ namespace UniqueEmailGetterCon.Tests
         }
 
         [Fact]
+        public void Sha1HashWithAPlusSignReachesTheServiceUnaltered()
+        {
+            RunProgram("asmith Pa55word! true result.txt", _proxy); // SHA-1/base64: fnjpGTLRL+79obU5xJow/X2aLcA=
+
+            Assert.Equal("asmith.c01d@mail.example", File.ReadAllText(ResultFile).Trim());
+        }
+
+        [Fact]
         public void WrongPasswordGivesTheServiceErrorCode()
         {
             RunProgram("jdoe wrong true result.txt", _proxy);

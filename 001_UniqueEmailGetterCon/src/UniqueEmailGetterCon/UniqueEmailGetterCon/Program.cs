@@ -44,6 +44,7 @@ namespace UniqueEmailGetterCon
             {
                 if (sha1) { hashedPass = strTosha1(pass); }
                 else { hashedPass = strTomd5(pass); };
+                hashedPass = Uri.EscapeDataString(hashedPass);
 
                 URL = URL + us + "&pass=";
                 URL += hashedPass;
@@ -58,7 +59,7 @@ namespace UniqueEmailGetterCon
 
 
                 result = result.Substring(0, (result.Length - 1));
-                String logOK = "<" + actualDateTime + ">" + "<url=" + (URL.Substring(0, URL.Length - 32)) + " >< result="+result +" >";
+                String logOK = "<" + actualDateTime + ">" + "<url=" + (URL.Substring(0, URL.LastIndexOf('=') + 1)) + " >< result="+result +" >";
                 writeToFile("selmelia.log", logOK);
             }
             catch
@@ -72,7 +73,7 @@ namespace UniqueEmailGetterCon
 
 
                     result = result.Substring(0, (result.Length - 1));
-                    String logAlt = "<" + actualDateTime + ">" + "<url=" + (alt_URL.Substring(0, alt_URL.Length - 32)) + "><result=" + result + ">";
+                    String logAlt = "<" + actualDateTime + ">" + "<url=" + (alt_URL.Substring(0, alt_URL.LastIndexOf('=') + 1)) + "><result=" + result + ">";
                     writeToFile("selmelia.log", logAlt);
                 
                 }
