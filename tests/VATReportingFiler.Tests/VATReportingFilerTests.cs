@@ -249,6 +249,18 @@ namespace VATReportingFiler.Tests
         }
 
         [Fact]
+        public void StoringCertificatesInTheDatabaseSwitchedOffUsesTheCertificateStore()
+        {
+            AddReporter(1, "ACME");
+            Execute("INSERT INTO ReportingSettings (ReportingSettingsName, ReportingSettingsValue) VALUES ('EsSIIStoreCertificatesInDb', '0')");
+            AddEvent("NEW_INVOICE", 1, "F-001", EventXml("F-001", "121.00"));
+
+            RunFiler();
+
+            Assert.Equal("SENT_SUCCEEDED", Query("SELECT Status FROM RealTimeESXML").Single()[0]);
+        }
+
+        [Fact]
         public void DocumentsThatCannotBeSentFail()
         {
             Execute("INSERT INTO Companies (ID, Code) VALUES (1, 'NOCERT')");

@@ -44,7 +44,8 @@ namespace VATReportingFiler
             if (siiEvent == SIIEvent.REDELIVER_IN ||
                 siiEvent == SIIEvent.REDELIVER_OUT ||
                 siiEvent == SIIEvent.REDELIVER_TRANSFER_IN ||
-                siiEvent == SIIEvent.REDELIVER_TRANSFER_OUT)
+                siiEvent == SIIEvent.REDELIVER_TRANSFER_OUT ||
+                siiEvent == SIIEvent.REDELIVER_TRAVELLER)
             {
                 return true;
             }

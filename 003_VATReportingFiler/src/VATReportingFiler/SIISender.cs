@@ -47,7 +47,7 @@ namespace VATReportingFiler
                 }
 
                 var certificateThumbprint = reporterVATNumber.ESSIICertificate;
-                var storeCertificatesInDatabase = _dbContext.ReportingSettings.FirstOrDefault(rs => rs.ReportingSettingsName.Equals("EsSIIStoreCertificatesInDb")) != null;
+                var storeCertificatesInDatabase = _dbContext.ReportingSettings.FirstOrDefault(rs => rs.ReportingSettingsName.Equals("EsSIIStoreCertificatesInDb"))?.ReportingSettingsValue == "1";
 
                 var certificate = storeCertificatesInDatabase ? await _certificateRepository.GetFromAwsSecretsStore(reporterVATNumber.SiiCertificate) : _certificateRepository.GetFromCertificateStore(reporterVATNumber.ESSIICertificate);
 

@@ -14,7 +14,7 @@ namespace VATReportingFiler
         //while in Migration Tool is not allowed to enter a port.
         public string GetProxyServer()
         {
-            return ProxyPort > -1
+            return ProxyPort > -1 && !string.IsNullOrWhiteSpace(_proxyServer)
                 ? $"{_proxyServer}:{ProxyPort}"
                 : _proxyServer ?? "";
         }
@@ -24,7 +24,8 @@ namespace VATReportingFiler
             _proxyServer = value;
             if (_proxyServer != null
                 && !string.IsNullOrWhiteSpace(_proxyServer)
-                && !_proxyServer.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+                && !_proxyServer.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
+                && !_proxyServer.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 _proxyServer = "http://" + _proxyServer;
             }

@@ -54,7 +54,7 @@ namespace VATReportingFiler
                 }
                 certificateThumbprint = reporterVatNumber.ESSIICertificate;
 
-                if (_dbContext.ReportingSettings.FirstOrDefault(rs => rs.ReportingSettingsName.Equals(ReportingSettingsNames.EsSiiStoreCertificatesInDb)) != null)
+                if (_dbContext.ReportingSettings.FirstOrDefault(rs => rs.ReportingSettingsName.Equals(ReportingSettingsNames.EsSiiStoreCertificatesInDb))?.ReportingSettingsValue == "1")
                 {
                     certificate = await _certificateRepository.GetFromAwsSecretsStore(reporterVatNumber.SiiCertificate);
                     if (certificate == null)

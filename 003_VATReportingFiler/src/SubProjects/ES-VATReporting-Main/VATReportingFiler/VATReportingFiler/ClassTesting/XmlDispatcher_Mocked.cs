@@ -16,7 +16,7 @@ namespace VATReportingFiler
 
         public void SendAll()
         {
-            var dbContext = new RealTimeEntities(_connectionString);
+            using var dbContext = new RealTimeEntities(_connectionString);
             var xml = dbContext.RealTimeESXML.FirstOrDefault(x => x.Status == "NEW");
             if (xml == null)
                 return;

@@ -62,7 +62,7 @@ namespace VATReportingFiler
             var invoiceKeysFromXml = this._dbContext.RealTimeES.Where(r => r.XmlID == xmlToSendId).Select(r => r.InvoiceKey).ToList();
 
             // then search all the RealTimeES that share these keys (but the XmlID is different in this case as otherwise these events would already have been combined in one and they would be the same key) that have a successfull (or with errors) status
-            var xmlIds = this._dbContext.RealTimeES.Where(r => invoiceKeysFromXml.Contains(r.InvoiceKey) && r.XmlID != xmlToSendId && r.Proc_Status == "Accepted").Select(r => r.XmlID).Distinct().ToList();
+            var xmlIds = this._dbContext.RealTimeES.Where(r => invoiceKeysFromXml.Contains(r.InvoiceKey) && r.XmlID != xmlToSendId && (r.Proc_Status == "Accepted" || r.Proc_Status == "AcceptedWithErrors")).Select(r => r.XmlID).Distinct().ToList();
 
             // then extract the EventXMLs of those events
             return _dbContext.RealTimeESXML.Where(x => xmlIds.Contains(x.ID)).OrderByDescending(x => x.ID).Select(x => x.DocumentXML).ToList();
