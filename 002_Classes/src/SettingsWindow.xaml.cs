@@ -138,6 +138,8 @@ namespace SendToDigipoort
                 _clsUserList.programSettings.proxyChoice = "2";
                 setProxySettings(string.Empty, string.Empty, string.Empty, string.Empty);
             }
+
+            DialogResult = true;
         }
 
         private void SetupProxyRadioButton_Checked(object sender, RoutedEventArgs e)

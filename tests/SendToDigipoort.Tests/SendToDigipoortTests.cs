@@ -1,7 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Xml.Linq;
 using SendToDigipoort.Classes;
 using ServiceStack.Text;
 using Xunit;
@@ -80,6 +87,42 @@ namespace SendToDigipoort.Tests
             Assert.Equal(new[] { "true", "Delivered", "Q4", "Omzetbelasting", "NL001", "6f1c6b1e-1111-2222-3333-444455556666", "Bedrijf", "100", "Aanlevering ontvangen" },
                 new[] { ddr.success, ddr.conditions, ddr.aanleverKenmerk, ddr.berichtsoort, ddr.identiteitBelanghebbende, ddr.kenmerk,
                     ddr.rolBelanghebbende, ddr.statusCode, ddr.statusOmschrijving });
+        }
+
+        [Fact]
+        public void DepositsTheDocumentAsUtf8()
+        {
+            // the communicator service on this machine: answers every call with an empty SOAP body
+            HttpListener listener = new HttpListener();
+            int intPort = FreePort();
+            listener.Prefixes.Add("http://127.0.0.1:" + intPort + "/");
+            listener.Start();
+            Task.Run(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                new StreamReader(context.Request.InputStream).ReadToEnd();
+                byte[] bufAnswer = Encoding.UTF8.GetBytes(Answer(string.Empty));
+                context.Response.OutputStream.Write(bufAnswer, 0, bufAnswer.Length);
+                context.Response.Close();
+            });
+            typeof(SoapMessage).GetField("_strCommunicatorServiceUri", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(_clsSoapMessage, "http://127.0.0.1:" + intPort + "/CommunicatorService.asmx");
+            string strXbrl = "<xbrli:xbrl xmlns:xbrli=\"http://www.xbrl.org/2003/instance\"><bd-i:Naam>Café Müller</bd-i:Naam></xbrli:xbrl>";
+
+            List<string> lstResult = _clsSoapMessage.depositDocument(strXbrl, "q4.xbrl", "Omzetbelasting", "Q4", "NL001", "Fi", "Bedrijf", "", "");
+
+            listener.Stop();
+            string strFileContent = XDocument.Parse(lstResult[0].TrimStart('\uFEFF')).Descendants().Single(e => e.Name.LocalName == "FileContent").Value;
+            Assert.Equal(strXbrl, Encoding.UTF8.GetString(Convert.FromBase64String(strFileContent)));
+        }
+
+        private static int FreePort()
+        {
+            TcpListener tcpListener = new TcpListener(IPAddress.Loopback, 0);
+            tcpListener.Start();
+            int intPort = ((IPEndPoint)tcpListener.LocalEndpoint).Port;
+            tcpListener.Stop();
+            return intPort;
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace SendToDigipoort.Classes
             form.CancelButton = buttonCancel;
             DialogResult dialogResult = form.ShowDialog();
             value = textBox.Text;
+            form.Dispose();
             return dialogResult;
         }
     }

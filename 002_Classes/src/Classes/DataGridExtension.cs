@@ -44,9 +44,9 @@ namespace SendToDigipoort.Classes
                     if (!Convert.IsDBNull(dr[i]))
                     {
                         string value = dr[i].ToString();
-                        if (value.Contains(fieldSeparator))
+                        if (value.Contains(fieldSeparator) || value.Contains("\"") || value.Contains("\n"))
                         {
-                            value = "\"" + value + "\"";
+                            value = "\"" + value.Replace("\"", "\"\"") + "\"";
                         }
                         sw.Write(value);
                     }

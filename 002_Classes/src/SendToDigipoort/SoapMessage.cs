@@ -710,7 +710,10 @@ namespace SendToDigipoort.Classes
             xmlwIn.WriteElementString("MapFile", bufBase64MapFile);
             xmlwIn.WriteElementString("TemplateDocument", strTemplateDocument);
             xmlwIn.WriteStartElement("TaxonomyIdentifier");
-            xmlwIn.WriteElementString("string", lstTaxonomyIdentifier[0]);
+            foreach (var strTaxonomyIdentifier in lstTaxonomyIdentifier)
+            {
+                xmlwIn.WriteElementString("string", strTaxonomyIdentifier);
+            }
             xmlwIn.WriteEndElement();
             xmlwIn.WriteStartElement("PriorityOrder");
             xmlwIn.WriteStartElement("PriorityList");
@@ -718,6 +721,10 @@ namespace SendToDigipoort.Classes
             xmlwIn.WriteEndElement();
             xmlwIn.WriteEndElement();
             xmlwIn.WriteStartElement("Arguments");
+            foreach (var strArgument in lstArguments)
+            {
+                xmlwIn.WriteElementString("string", strArgument);
+            }
             xmlwIn.WriteEndElement();
             xmlwIn.WriteElementString("Lang", strLang);
             xmlwIn.WriteElementString("ValueModify", strValueModify);
@@ -900,7 +907,7 @@ namespace SendToDigipoort.Classes
             }
             else
             {
-                bufXBRLDocumentContent = Encoding.ASCII.GetBytes(strXBRLDocumentContent);
+                bufXBRLDocumentContent = Encoding.UTF8.GetBytes(strXBRLDocumentContent);
             }
 
             string bufBase64Content = Convert.ToBase64String(bufXBRLDocumentContent);
@@ -966,11 +973,13 @@ namespace SendToDigipoort.Classes
                 }
 
                 var result = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                response.Close();
 
                 return result;
             }
             catch (WebException ex)
             {
+                ex.Response?.Close();
                 //return process Fault
                 return ex.ToString();
             }

@@ -58,7 +58,8 @@ namespace SendToDigipoort.Classes
             using (SqlCommand dbCommand = new SqlCommand(strSQLQuery, dbConnection))
             {
                 dbConnection.Open();
-                return Convert.ToInt32(dbCommand.ExecuteScalar() ?? 0);
+                object objValue = dbCommand.ExecuteScalar();
+                return Convert.IsDBNull(objValue) ? 0 : Convert.ToInt32(objValue);
             }
         }
 

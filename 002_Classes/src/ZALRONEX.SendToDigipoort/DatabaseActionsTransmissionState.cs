@@ -104,8 +104,8 @@ namespace SendToDigipoort.Classes
             dbCommand.Parameters.Add("identiteitbelanghebbendeType", SqlDbType.NVarChar).Value = userTransaction.statusInfo.statusDetail[0].identiteitbelanghebbende.type;
             dbCommand.Parameters.Add("transactionDate", SqlDbType.NVarChar).Value = userTransaction.transactionDate;
             dbCommand.Parameters.Add("conditions", SqlDbType.NVarChar).Value = userTransaction.statusInfo.conditions;
-            dbCommand.Parameters.Add("documentTitle", SqlDbType.NVarChar).Value = userTransaction.documentTitle.Replace("'", "''");
-            dbCommand.Parameters.Add("reportingFault", SqlDbType.NVarChar).Value = userTransaction.statusInfo.reportingFault;
+            dbCommand.Parameters.Add("documentTitle", SqlDbType.NVarChar).Value = userTransaction.documentTitle;
+            dbCommand.Parameters.Add("reportingFault", SqlDbType.NVarChar).Value = (object)userTransaction.statusInfo.reportingFault ?? DBNull.Value;
         }
 
         public override bool AddTransactionStatusDetails(string transactionId, StatusProcessInfo statusProcessInfo, string userName)
@@ -131,7 +131,7 @@ namespace SendToDigipoort.Classes
                 dbCommand.Parameters.Add("statusDescription" + index, SqlDbType.NVarChar).Value = statusDetail.statusOmschrijving;
                 dbCommand.Parameters.Add("statusTimestamp" + index, SqlDbType.NVarChar).Value = statusDetail.tijdstempelStatus ?? string.Empty;
                 dbCommand.Parameters.Add("errorCode" + index, SqlDbType.NVarChar).Value = statusDetail.statusFoutcode.foutCode ?? string.Empty;
-                dbCommand.Parameters.Add("errorDescription" + index, SqlDbType.NVarChar).Value = statusDetail.statusFoutcode.foutBeschrijving;
+                dbCommand.Parameters.Add("errorDescription" + index, SqlDbType.NVarChar).Value = (object)statusDetail.statusFoutcode.foutBeschrijving ?? DBNull.Value;
                 index++;
             }
         }
@@ -361,10 +361,10 @@ namespace SendToDigipoort.Classes
         private void AddProgramSettingsParams(ProgramSettings programSettings, SqlCommand dbCommand)
         {
             dbCommand.Parameters.Add("defaultLogin", SqlDbType.NVarChar).Value = programSettings.defaultLogin;
-            dbCommand.Parameters.Add("proxyChoice", SqlDbType.NVarChar).Value = programSettings.proxyChoice;
-            dbCommand.Parameters.Add("proxyAddress", SqlDbType.NVarChar).Value = programSettings.proxyAddress;
-            dbCommand.Parameters.Add("proxyPort", SqlDbType.NVarChar).Value = programSettings.proxyPort;
-            dbCommand.Parameters.Add("proxyUsername", SqlDbType.NVarChar).Value = programSettings.proxyUsername;
+            dbCommand.Parameters.Add("proxyChoice", SqlDbType.NVarChar).Value = (object)programSettings.proxyChoice ?? DBNull.Value;
+            dbCommand.Parameters.Add("proxyAddress", SqlDbType.NVarChar).Value = (object)programSettings.proxyAddress ?? DBNull.Value;
+            dbCommand.Parameters.Add("proxyPort", SqlDbType.NVarChar).Value = (object)programSettings.proxyPort ?? DBNull.Value;
+            dbCommand.Parameters.Add("proxyUsername", SqlDbType.NVarChar).Value = (object)programSettings.proxyUsername ?? DBNull.Value;
             dbCommand.Parameters.Add("saveLoginDetails", SqlDbType.Bit).Value = programSettings.saveLoginDetails ? 1 : 0;
         }
 
@@ -466,8 +466,7 @@ namespace SendToDigipoort.Classes
 
                 SqlCommand dbCommand = new SqlCommand(strSQLQuery);
                 AddUserSettingParametersToCommand(userSettings, userName, dbCommand);
-                executeNonQuery(dbCommand);
-                return true;
+                return executeNonQuery(dbCommand);
             }
             catch (Exception ex)
             {
