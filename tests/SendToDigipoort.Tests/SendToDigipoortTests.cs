@@ -92,7 +92,7 @@ namespace SendToDigipoort.Tests
         [Fact]
         public void DepositsTheDocumentAsUtf8()
         {
-            // the communicator service on this machine: answers every call with an empty SOAP body
+            // the communicator service on this machine: answers the one call with an empty SOAP body
             HttpListener listener = new HttpListener();
             int intPort = FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + intPort + "/");
