@@ -203,7 +203,7 @@ namespace SendToDigipoort
         private void sendToDigipoort(string strXbrlDocument, string strFileName)
         {
             string strAanleverkenmerk = Path.GetFileNameWithoutExtension(strFileName);
-            if (DR.InputBox("Send to Digipoort", "Aanleverkenmerk:", ref strAanleverkenmerk) != System.Windows.Forms.DialogResult.OK) return;
+            if (Dialogs.InputBox("Send to Digipoort", "Aanleverkenmerk:", ref strAanleverkenmerk) != System.Windows.Forms.DialogResult.OK) return;
 
             List<string> lstResult = _clsSoapMessage.depositDocument(strXbrlDocument, strFileName, MessageTypeComboBox.Text, strAanleverkenmerk,
                 IdentityNumberTextBox.Text, IdentityTypeTextBox.Text, ((System.Windows.Controls.ComboBoxItem)IdentityRoleComboBox.SelectedItem).Content.ToString(),

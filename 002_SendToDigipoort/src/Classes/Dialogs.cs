@@ -4,7 +4,7 @@ using System.Drawing;
 
 namespace SendToDigipoort.Classes
 {
-    internal static class DR
+    internal static class Dialogs
     {
         public static DialogResult InputBox(string title, string promptText, ref string value)
         {
