@@ -34,8 +34,7 @@ namespace SendToDigipoort.Classes
         public override bool updateTransactionHistory(object objInput, string strTypeName)
         {
             Users clsuserInput = (Users)objInput;
-            var response = UpdateProgramSettings(clsuserInput.programSettings);
-            return response;
+            return UpdateProgramSettings(clsuserInput.programSettings);
         }
 
         private bool UpdateProgramSettings(ProgramSettings programSettings)
@@ -46,9 +45,7 @@ namespace SendToDigipoort.Classes
 
             SqlCommand dbCommand = new SqlCommand(strSQLQuery);
             AddProgramSettingsParams(programSettings, dbCommand);
-            var response = executeNonQuery(dbCommand);
-
-            return response;
+            return executeNonQuery(dbCommand);
         }
 
         public override bool UpdateUserSetting(UserSettings userSettings, string userName)
@@ -59,9 +56,7 @@ namespace SendToDigipoort.Classes
             SqlCommand dbCommand = new SqlCommand(strSQLQuery);
             AddUserSettingParametersToCommand(userSettings, userName, dbCommand);
 
-            var response = executeNonQuery(dbCommand);
-
-            return response;
+            return executeNonQuery(dbCommand);
         }
 
         private void AddUserSettingParametersToCommand(UserSettings userSettings, string userName, SqlCommand dbCommand)
@@ -87,8 +82,7 @@ namespace SendToDigipoort.Classes
             SqlCommand dbCommand = new SqlCommand(strSQLQuery);
             AddUserTransactionParametersToCommand(userTransaction, userName, dbCommand);
 
-            var response = executeNonQuery(dbCommand) && AddTransactionStatusDetails(userTransaction.kenmerk, userTransaction.statusInfo, userName);
-            return response;
+            return executeNonQuery(dbCommand) && AddTransactionStatusDetails(userTransaction.kenmerk, userTransaction.statusInfo, userName);
         }
 
         private void AddUserTransactionParametersToCommand(UserTransaction userTransaction, string userName, SqlCommand dbCommand)
@@ -115,8 +109,7 @@ namespace SendToDigipoort.Classes
             using (SqlCommand dbCommand = new SqlCommand(strSQLQuery))
             {
                 AddTransactionStatusDetailsParams(transactionId, statusProcessInfo, userName, dbCommand);
-                var response = executeNonQuery(dbCommand);
-                return response;
+                return executeNonQuery(dbCommand);
             }
         }
 

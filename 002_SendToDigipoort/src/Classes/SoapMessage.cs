@@ -910,9 +910,7 @@ namespace SendToDigipoort.Classes
                 bufXBRLDocumentContent = Encoding.UTF8.GetBytes(strXBRLDocumentContent);
             }
 
-            string bufBase64Content = Convert.ToBase64String(bufXBRLDocumentContent);
-
-            return bufBase64Content;
+            return Convert.ToBase64String(bufXBRLDocumentContent);
         }
 
         private XmlWriter WriteMessageStart(XmlWriter xmlwInput)
@@ -1008,9 +1006,7 @@ namespace SendToDigipoort.Classes
 
         private Regex formRegex(string strInput)
         {
-            var objRegex = new Regex(strInput, RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
-
-            return objRegex;
+            return new Regex(strInput, RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
         }
 
         public LoginResult parseLogIn(string strInput)
