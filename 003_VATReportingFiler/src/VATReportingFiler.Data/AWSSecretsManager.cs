@@ -9,12 +9,12 @@ namespace VATReportingFiler.Data
 {
     public class AWSSecretsManager
     { 
-        public IAmazonSecretsManager _secretsManager { get; set; }
+        public IAmazonSecretsManager SecretsManager { get; set; }
 
         public AWSSecretsManager()
         {
             string region = GetAwsRegion();
-            _secretsManager = new AmazonSecretsManagerClient(RegionEndpoint.GetBySystemName(region));
+            SecretsManager = new AmazonSecretsManagerClient(RegionEndpoint.GetBySystemName(region));
         }
 
         public async Task<string> GetSecretValue(string passwordSecret)
@@ -24,7 +24,7 @@ namespace VATReportingFiler.Data
                 SecretId = passwordSecret
             };
 
-            GetSecretValueResponse response = await _secretsManager.GetSecretValueAsync(request);
+            GetSecretValueResponse response = await SecretsManager.GetSecretValueAsync(request);
             passwordSecret = null;
             return response.SecretString;
         }

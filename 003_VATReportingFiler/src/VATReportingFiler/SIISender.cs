@@ -96,8 +96,8 @@ namespace VATReportingFiler
                 var xml = CleanFormXmlDocument(xmlES.DocumentXML);
                 var soapEnvelopeXml = EmbedInSoapEnvelope(xml);
 
-                var siiEnvironme = UseSIIProductionEnvironment();
-                var sendTo = RealTimeESServiceAddress.Get(soapEnvelopeXml, siiEnvironme);
+                var useProductionEnvironment = UseSIIProductionEnvironment();
+                var sendTo = RealTimeESServiceAddress.Get(soapEnvelopeXml, useProductionEnvironment);
 
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;

@@ -57,9 +57,9 @@ namespace VATReportingFiler
                 foreach (XmlNode node in facturasEmitidas)
                 {
                     var NIF = node.SelectSingleNode("./siiLR:IDFactura/sii:IDEmisorFactura/sii:NIF", nsmgr)?.InnerText;
-                    var nIFacturaEmisor = node.SelectSingleNode("./siiLR:IDFactura/sii:NumSerieFacturaEmisor", nsmgr)?.InnerText;
+                    var numSerieFacturaEmisor = node.SelectSingleNode("./siiLR:IDFactura/sii:NumSerieFacturaEmisor", nsmgr)?.InnerText;
                     var fechaExpedicionFacturaEmisor = node.SelectSingleNode("./siiLR:IDFactura/sii:FechaExpedicionFacturaEmisor", nsmgr)?.InnerText;
-                    xmlLineResponses += GenerateDocumentResponse(NIF, nIFacturaEmisor, fechaExpedicionFacturaEmisor, acceptDocuments);
+                    xmlLineResponses += GenerateDocumentResponse(NIF, numSerieFacturaEmisor, fechaExpedicionFacturaEmisor, acceptDocuments);
                 }
             }
 
@@ -73,8 +73,8 @@ namespace VATReportingFiler
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.CreateElement("siiLR", "SuministroLRFacturasEmitidas", "https://www2.agenciatributaria.gob.es/static_files/common/internet/dep/aplicaciones/es/aeat/ssii/fact/ws/SuministroLR.xsd");
             doc.AppendChild(root);
-            XmlNode so = doc.ImportNode(cabeceraNode, true);
-            root.AppendChild(so);
+            XmlNode importedCabecera = doc.ImportNode(cabeceraNode, true);
+            root.AppendChild(importedCabecera);
             return doc.OuterXml;
         }
         private string GenerateDocumentResponse(string nif, string invoiceNumber, string invoiceDate, bool isSuccess)
