@@ -83,11 +83,7 @@ namespace VATReportingFiler
 
         public static string AsSqlString(this SIIEvent siiEvent)
         {
-            string sqlString;
-
-            sqlString = siiEvent.ToString();
-
-            return sqlString;
+            return siiEvent.ToString();
         }
     }
 }

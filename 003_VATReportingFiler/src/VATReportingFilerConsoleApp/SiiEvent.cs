@@ -1,4 +1,4 @@
-using System.Collections;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -70,7 +70,7 @@ namespace VATReportingFiler
 
         public static IEnumerable<SiiEvent> EventsOfSameCategory(this SiiEvent siiEvent)
         {
-            return ((SiiEvent[])SiiEvent.GetValues(typeof(SiiEvent))).Where(e => siiEvent.IsTransferEvent() == e.IsTransferEvent());
+            return ((SiiEvent[])Enum.GetValues(typeof(SiiEvent))).Where(e => siiEvent.IsTransferEvent() == e.IsTransferEvent());
         }
 
         public static string AsSqlString(this SiiEvent siiEvent)
